@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using LandeRen.Foundation.Common;
+
+namespace CreateInitialSecret
+{
+    /// <summary>
+    /// Creates the initial deployment secret, as initial installation tooling does, then verifies and prints each secret file.
+    /// </summary>
+    public class Program
+    {
+        /// <summary>
+        /// Takes the passphrase as the first argument.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            DeploymentSecretFileUtility.CreateInitialDeploymentSecret(args[0]);
+            foreach (var file in Directory.GetFiles(DeploymentSecretFileUtility.DefaultDeploymentSecretsPath))
+            {
+                DeploymentSecretFileUtility.VerifyKCV(File.ReadAllBytes(file));
+                Console.WriteLine(file + ": " + File.ReadAllText(file));
+            }
+        }
+    }
+}
