@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using LandeRen.Foundation.Common;
 
 namespace CreateInitialSecret
@@ -17,8 +18,9 @@ namespace CreateInitialSecret
             DeploymentSecretFileUtility.CreateInitialDeploymentSecret(args[0]);
             foreach (var file in Directory.GetFiles(DeploymentSecretFileUtility.DefaultDeploymentSecretsPath))
             {
-                DeploymentSecretFileUtility.VerifyKCV(File.ReadAllBytes(file));
-                Console.WriteLine(file + ": " + File.ReadAllText(file));
+                var secretData = File.ReadAllBytes(file);
+                DeploymentSecretFileUtility.VerifyKCV(secretData);
+                Console.WriteLine(file + ": " + Encoding.ASCII.GetString(secretData));
             }
         }
     }
